@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using Caldafen.Bigbox.Utils;
 using Caldafen.Bigbox.Utils.Db;
 using Caldafen.Bigbox.Utils.Fu;
 using Caldafen.Bigbox.Utils.Media;

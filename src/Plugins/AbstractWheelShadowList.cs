@@ -388,12 +388,12 @@ namespace Caldafen.Bigbox.Plugins
 			}
 			else if (this.ViewTitle == "PLATFORMS")
 			{
-				foreach (var platformRaw in LaunchboxData.Instance.FindAllPlatforms(showHidden, showBroken, includeAggregatePlatform: false, includeEmptyPlatform: false))
+				foreach (var platformRaw in LaunchboxData.Instance.FindAllPlatforms(showHidden, showBroken, showEmpty: false))
 				{
 					result.Add(new ListItemTuple(platformRaw.Name, platformRaw.Name, platformRaw.SortTitle));
 				}
 
-				foreach (var playlistRaw in LaunchboxData.Instance.FindAllPlaylists(showHidden, showBroken, includeEmptyPlaylist: false, includeAggregatePlaylist: false))
+				foreach (var playlistRaw in LaunchboxData.Instance.FindAllPlaylists(showHidden, showBroken, showEmpty: false))
 				{
 					// Only playlists flagged to appear with platforms join this view.
 					if (playlistRaw.IncludeWithPlatforms)
@@ -404,7 +404,7 @@ namespace Caldafen.Bigbox.Plugins
 			}
 			else if (this.ViewTitle == "PLAYLISTS")
 			{
-				foreach (var playlistRaw in LaunchboxData.Instance.FindAllPlaylists(showHidden, showBroken, includeEmptyPlaylist: false, includeAggregatePlaylist: false))
+				foreach (var playlistRaw in LaunchboxData.Instance.FindAllPlaylists(showHidden, showBroken, showEmpty: false))
 				{
 					result.Add(new ListItemTuple(playlistRaw.Name, playlistRaw.Name, playlistRaw.SortTitle));
 				}

@@ -44,9 +44,9 @@ namespace Caldafen.Bigbox.Utils.Db
         {
             if (game == null)
                 return null;
-            // Default means "whatever this platform displays". The platform's image group picks a
+            // NONE means "whatever this platform displays". The platform's image group picks a
             // priority list, and each entry in it is tried in order until one yields an image.
-            if (type == LaunchboxImageType.Default) // Trying to get any old type of image.
+            if (type == LaunchboxImageType.NONE) // Trying to get any old type of image.
             {
                 // The game carries only its platform's name, so the platform object is found by
                 // comparing names; if none matches, the priority lookup is skipped.
@@ -60,7 +60,7 @@ namespace Caldafen.Bigbox.Utils.Db
 
                         // A platform with no image group of its own follows Bigbox's global game
                         // image type.
-                        if (gpt == LaunchboxImageGroup.Undetermined)
+                        if (gpt == LaunchboxImageGroup.NONE)
                         {
                             gpt = BigboxSettings.Instance.Image.GameImageType; // get Bigbox's default game image type...
                         }
@@ -103,16 +103,16 @@ namespace Caldafen.Bigbox.Utils.Db
                         }
 
                         // An image group without a priority list falls through to a plain lookup
-                        // of Default itself.
+                        // of NONE itself.
                         if (matrixPriority == null)
                             break;
 
                         // Run through our priority list...
                         foreach (var imgTypeCurr in matrixPriority)
                         {
-                            // Default entries are skipped because fetching Default again would
+                            // NONE entries are skipped because fetching NONE again would
                             // re-enter this same priority search and never end.
-                            if (imgTypeCurr != LaunchboxImageType.Default)
+                            if (imgTypeCurr != LaunchboxImageType.NONE)
                             {
                                 var imgSourceTmp = await FetchImage(game, imgTypeCurr, req);
                                 if (imgSourceTmp != null)

@@ -15,7 +15,7 @@ namespace Caldafen.Bigbox.Utils.Fu
     /// Static helpers for text measurement, pack URIs, paths, and image loading, saving and
     /// rendering.
     /// </summary>
-    internal class SwissArmyTools
+    internal static class SwissArmyTools
     {
         /// <summary>
         /// Returns the device-to-DIP scale factors; at 144 DPI both are 96/144 ≈ 0.667. Falls back
@@ -33,7 +33,7 @@ namespace Caldafen.Bigbox.Utils.Fu
             return new Size(1.0, 1.0);
         }    // GrabCurrentDIP
 
-        public static Size MeasureText(TextBlock tb)
+        public static Size MeasureText(this TextBlock tb)
         {
             return MeasureText(tb, GrabCurrentDIP(tb));
         }
@@ -79,7 +79,7 @@ namespace Caldafen.Bigbox.Utils.Fu
         /// as given. With verifyExists, a missing file returns null.
         /// </summary>
         public static Uri ConvertPathToUri(
-            String path, Boolean verifyExists = false)
+            this String path, Boolean verifyExists = false)
         {
             if (path == null)
             {
@@ -101,7 +101,7 @@ namespace Caldafen.Bigbox.Utils.Fu
         /// directory, slashes become backslashes and doubled backslashes collapse. For example,
         /// "C:\App\" with "/Data/x.png" gives "C:\App\Data\x.png".
         /// </summary>
-        public static String ConvertUriToLocalPath(Uri u)
+        public static String ConvertUriToLocalPath(this Uri u)
         {
             if (u == null)
             {
@@ -342,7 +342,7 @@ namespace Caldafen.Bigbox.Utils.Fu
         /// truncated: 100.7 x 50.2 renders 100 x 50. A null or zero-sized elem clears img instead,
         /// because a bitmap cannot have a zero dimension. img must not be null.
         /// </summary>
-        public static void SetImageSource(Image img, UIElement elem,
+        public static void SetImageSource(this Image img, UIElement elem,
             Boolean deAlpha = false)
         {
             if (elem == null || elem.RenderSize.Width == 0
@@ -413,7 +413,7 @@ namespace Caldafen.Bigbox.Utils.Fu
         }    // SetImageSource
 
         public static async void SetImageSourceAsync(
-            Image img, String uriString, Boolean optimizeDecodeSize = false)
+            this Image img, String uriString, Boolean optimizeDecodeSize = false)
         {
             if (img != null)
             {

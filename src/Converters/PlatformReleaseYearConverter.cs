@@ -1,0 +1,4 @@
+namespace Caldafen.Bigbox.Converters {
+    public class PlatformReleaseYearConverter : AbstractMetaDtYearConverter {
+    }
+}
