@@ -130,7 +130,7 @@ internal class AssemblyConfig_Themer
 		var cfg = System.Configuration.ConfigurationManager.OpenExeConfiguration(assemblyExe.Location);
 		// With no config file beside the assembly, the embedded default is written to the expected
 		// path and then opened again.
-		if (!cfg.HasFile)
+		if (!System.IO.File.Exists(cfg.FilePath))
 		{
 			using (var ms = new System.IO.MemoryStream())
 			{
