@@ -307,6 +307,22 @@ namespace Caldafen.Bigbox.Plugins {
 		/// <param name="type">The type of filter.</param>
 		/// <param name="value">The current filter.</param>
 		private void SetPathForFilter(FilterType type, string value) {
+			// Tracks our up-stack success
+			bool success = false;
+
+			//
+			// Filter as Parent
+			//
+			if (this.Autopath == AutopathMode.Context) {
+
+				// Check if we have a valid filter video, e.g. Genre/Shooter
+				success = this.ProcessRelativePath(
+					$@"{type}/{SwissArmyTools.SanitizeFilename(value, '_')}"
+				);
+			}
+
+			// Restore path if no success
+			if (!success) base.Path = this.FallbackPath;
 		}
 
 		private void SetPathForFilterNIL() {

@@ -71,6 +71,7 @@ namespace Caldafen.Bigbox.Themer.Tests
 
             Data.Playlists.Add(new Playlist { Name = "Faves", Category = "Collections", IncludeWithPlatforms = true, GameIds = ["a1", "a3"] });
             Data.Playlists.Add(new Playlist { Name = "Best", Category = "Collections", IncludeWithPlatforms = true, GameIds = ["a3", "b1"] });
+            Data.Playlists.Add(new Playlist { Name = "Hidden Gems", GameIds = ["a1", "a4"] });
 
             PluginHelper.DataManager = Data;
             PluginHelper.StateManager = State;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Caldafen.Bigbox.Utils.Db;
 using Unbroken.LaunchBox.Plugins;
 using Unbroken.LaunchBox.Plugins.Data;
@@ -59,6 +60,15 @@ namespace Caldafen.Bigbox.Themer.Tests
 
             Assert.Equal(2, info.GamesAvailable);
             Assert.Equal("a2", info.GamePlayedMost);
+        }
+
+        [Fact]
+        public void PlaylistGamesFollowTheCallersFlags()
+        {
+            var playlist = PluginHelper.DataManager.GetAllPlaylists()[2];
+
+            Assert.Equal(new[] { "a1", "a4" }, LaunchboxData.Instance.FindAllGamesForPlaylist(playlist, true, true).Select(g => g.Id));
+            Assert.Equal(new[] { "a1" }, LaunchboxData.Instance.FindAllGamesForPlaylist(playlist, false, true).Select(g => g.Id));
         }
 
         [Fact]

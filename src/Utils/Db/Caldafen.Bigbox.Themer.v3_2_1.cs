@@ -160,7 +160,7 @@ namespace Caldafen.Bigbox.Utils.Db
             }
 
             IGame[] searchedGames = platform.GetAllGames(showHidden, showBroken);
-            return SortAndPruneGames(searchedGames, true, showHidden, showBroken);
+            return SortAndPruneGames(searchedGames, showHidden, showBroken, sort);
         }
 
         public IGame[] FindAllGamesForPlaylist(IPlaylist playlist, bool showHidden = true, bool showBroken = true, bool sort = false)
@@ -171,7 +171,7 @@ namespace Caldafen.Bigbox.Utils.Db
             }
 
             IGame[] searchedGames = playlist.GetAllGames(true);
-            return SortAndPruneGames(searchedGames, false, showHidden, showBroken);
+            return SortAndPruneGames(searchedGames, showHidden, showBroken, sort);
         }
 
         public IPlatformCategory[] FindAllPlatformCategories(bool showHidden = true, bool showBroken = true, bool showEmpty = false, bool sort = false)
