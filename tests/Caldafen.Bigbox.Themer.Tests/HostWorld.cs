@@ -24,10 +24,14 @@ namespace Caldafen.Bigbox.Themer.Tests
   <VolumeMaster>50</VolumeMaster>
   <VolumeVideo>80</VolumeVideo>
   <VolumeMusic>45</VolumeMusic>
+  <EnableBackgroundMusic>false</EnableBackgroundMusic>
+  <PrioritizeMusicOverVideoAudio>true</PrioritizeMusicOverVideoAudio>
+  <AutoPlayMusicGamesList>true</AutoPlayMusicGamesList>
 </BigBoxSettings></LaunchBox>";
 
         public const string SettingsXml = @"<LaunchBox><Settings>
   <FrontImageTypePriorities>Box - Front, Foo</FrontImageTypePriorities>
+  <BackImageTypePriorities></BackImageTypePriorities>
   <ConsiderCommunityStarRatings>true</ConsiderCommunityStarRatings>
   <MinimumCommunityRatingCountBeforeConsidering>5</MinimumCommunityRatingCountBeforeConsidering>
 </Settings></LaunchBox>";
@@ -48,6 +52,9 @@ namespace Caldafen.Bigbox.Themer.Tests
             // No alias config beside the plugin: the plugin writes its default on first use.
             File.Delete(typeof(Utils.Db.LaunchboxData).Assembly.Location + ".config");
             Directory.CreateDirectory(DataDir);
+            // Background music beside the host, which BigboxShusher looks for once.
+            Directory.CreateDirectory($@"{AppContext.BaseDirectory}\Music\Background");
+            File.WriteAllText($@"{AppContext.BaseDirectory}\Music\Background\theme.mp3", "");
             File.WriteAllText($"{DataDir}BigBoxSettings.xml", BigBoxSettingsXml);
             File.WriteAllText($"{DataDir}Settings.xml", SettingsXml);
             File.WriteAllText($"{DataDir}Emulators.xml", EmulatorsXml);
@@ -55,6 +62,7 @@ namespace Caldafen.Bigbox.Themer.Tests
             Platform("Alpha Console", "Consoles", "4");
             Platform("Beta Computer", "Computers", null);
             Platform("Gamma Console", "Consoles", "2");
+            Platform("Delta Console", "Consoles", null);
             Platform("Empty Box", "Consoles", null);
             Data.PlatformCategories.Add(new PlatformCategory { Name = "Consoles" });
             Data.PlatformCategories.Add(new PlatformCategory { Name = "Collections" });
@@ -62,7 +70,8 @@ namespace Caldafen.Bigbox.Themer.Tests
             Game("a1", "Alpha Console", "Shooter", completed: true, lastPlayed: new DateTime(2024, 3, 5), plays: 3, stars: 4, released: new DateTime(1990, 1, 1));
             Game("a2", "Alpha Console", "Puzzle", lastPlayed: new DateTime(2023, 1, 1), plays: 7);
             Game("a3", "Alpha Console", "Shooter", plays: 2, stars: 3, released: new DateTime(1988, 6, 1));
-            Game("a4", "Alpha Console", "Shooter", completed: true, plays: 50, stars: 5, released: new DateTime(1980, 1, 1)).Hide = true;
+            Game("a4", "Delta Console", "Shooter", completed: true, plays: 50, stars: 5, released: new DateTime(1980, 1, 1)).Hide = true;
+            Game("d1", "Delta Console", "Shooter");
             Game("a5", "Alpha Console", "Shooter", plays: 60, released: new DateTime(1981, 1, 1)).Broken = true;
             Game("b1", "Beta Computer", "Adventure").UseDosBox = true;
             Game("b2", "Beta Computer", "Adventure").UseDosBox = true;
@@ -88,6 +97,8 @@ namespace Caldafen.Bigbox.Themer.Tests
 
         /// <summary>
         /// Rewrites a file beside the host and waits for the settings class to raise SettingsChanged.
+        /// Under Mono the watcher's event names a path that does not exist, so each settings class
+        /// reloads only once a run: each file is rewritten by one test only, and not back.
         /// </summary>
         public static bool Rewrite(Utils.Db.AbstractSettings settings, string file, string xml)
         {

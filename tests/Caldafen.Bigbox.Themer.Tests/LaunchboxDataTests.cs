@@ -9,7 +9,7 @@ namespace Caldafen.Bigbox.Themer.Tests
 {
     /// <summary>
     /// LaunchboxData as SelectionSnoop, PlatformMetadataTable and ReleaseYearVert call it, with
-    /// hidden and broken games left out by BigBoxSettings.xml.
+    /// broken games left out by BigBoxSettings.xml.
     /// </summary>
     public class LaunchboxDataTests
     {
@@ -21,7 +21,7 @@ namespace Caldafen.Bigbox.Themer.Tests
         private static IPlatform Platform(string name) => PluginHelper.DataManager.GetPlatformByName(name);
 
         [Fact]
-        public void PlatformStatisticsLeaveOutHiddenAndBrokenGames()
+        public void PlatformStatisticsLeaveOutBrokenGames()
         {
             var info = LaunchboxData.Instance.GetGameListInfo(Platform("Alpha Console"));
 

@@ -13,7 +13,7 @@ namespace Caldafen.Bigbox.Themer.Tests
         [Fact]
         public void SettingsAreReadFromTheFilesBesideTheHost()
         {
-            Assert.False(BigboxSettings.Instance.General.ShowHiddenGames);
+            Assert.False(BigboxSettings.Instance.General.ShowBrokenGames);
             Assert.Equal(0.45, BigboxSettings.Instance.Sound.VolumeMusic);
             Assert.Equal(new[] { LaunchboxImageType.BoxFront, LaunchboxImageType.NONE }, LaunchboxSettings.Instance.Image.Priorities4BoxFront);
             Assert.Equal(5u, LaunchboxSettings.Instance.Games.CommunityStarRatingThreshold);
@@ -23,15 +23,10 @@ namespace Caldafen.Bigbox.Themer.Tests
         public void RewritingSettingsRaisesSettingsChangedWithTheNewValues()
         {
             var settings = LaunchboxSettings.Instance;
-            try
-            {
-                Assert.True(HostWorld.Rewrite(settings, "Settings.xml", HostWorld.SettingsXml.Replace("Box - Front, Foo", "Screenshot - Gameplay")));
-                Assert.Equal(new[] { LaunchboxImageType.ScreenshotGameplay }, settings.Image.Priorities4BoxFront);
-            }
-            finally
-            {
-                HostWorld.Rewrite(settings, "Settings.xml", HostWorld.SettingsXml);
-            }
+            Assert.Null(settings.Image.Priorities4Box3D);
+
+            Assert.True(HostWorld.Rewrite(settings, "Settings.xml", HostWorld.SettingsXml.Replace("</Settings>", "<Box3dImageTypePriorities>Box - 3D</Box3dImageTypePriorities></Settings>")));
+            Assert.Equal(new[] { LaunchboxImageType.Box3D }, settings.Image.Priorities4Box3D);
         }
     }
 }
