@@ -64,6 +64,7 @@ namespace Caldafen.Bigbox.Themer.Tests
             Platform("Gamma Console", "Consoles", "2");
             Platform("Delta Console", "Consoles", null);
             Platform("Empty Box", "Consoles", null);
+            Platform("Arcade", null, null);
             Data.PlatformCategories.Add(new PlatformCategory { Name = "Consoles" });
             Data.PlatformCategories.Add(new PlatformCategory { Name = "Collections" });
 
@@ -77,6 +78,7 @@ namespace Caldafen.Bigbox.Themer.Tests
             Game("b2", "Beta Computer", "Adventure").UseDosBox = true;
             Game("b3", "Beta Computer", "Adventure").UseScummVm = true;
             Game("g1", "Gamma Console", "Puzzle", plays: 1);
+            Game("r1", "Arcade", "Fighting").Broken = true;
 
             Data.Playlists.Add(new Playlist { Name = "Faves", Category = "Collections", IncludeWithPlatforms = true, GameIds = ["a1", "a3"] });
             Data.Playlists.Add(new Playlist { Name = "Best", Category = "Collections", IncludeWithPlatforms = true, GameIds = ["a3", "b1"] });

@@ -63,6 +63,13 @@ namespace Caldafen.Bigbox.Themer.Tests
         }
 
         [Fact]
+        public void PlatformWithOnlyBrokenGamesIsListedWhenBrokenGamesShow()
+        {
+            Assert.Contains("Arcade", LaunchboxData.Instance.FindAllPlatforms(false, true, showEmpty: false).Select(p => p.Name));
+            Assert.DoesNotContain("Arcade", LaunchboxData.Instance.FindAllPlatforms(false, false, showEmpty: false).Select(p => p.Name));
+        }
+
+        [Fact]
         public void PlaylistGamesFollowTheCallersFlags()
         {
             var playlist = PluginHelper.DataManager.GetAllPlaylists()[2];

@@ -184,7 +184,7 @@ namespace Caldafen.Bigbox.Utils.Db
                 List<IPlatformCategory> list = new List<IPlatformCategory>(categories.Length);
                 foreach (IPlatformCategory category in categories)
                 {
-                    if (category.GetGameCount(showHidden, showEmpty) > 0)
+                    if (category.GetGameCount(showHidden, showBroken) > 0)
                     {
                         list.Add(category);
                     }
@@ -212,7 +212,7 @@ namespace Caldafen.Bigbox.Utils.Db
                 List<IPlatform> list = new List<IPlatform>(platforms.Length);
                 foreach (IPlatform category in platforms)
                 {
-                    if (category.GetGameCount(showHidden, showEmpty) > 0)
+                    if (category.GetGameCount(showHidden, showBroken) > 0)
                     {
                         list.Add(category);
                     }
@@ -241,7 +241,7 @@ namespace Caldafen.Bigbox.Utils.Db
                 List<IPlaylist> list = new List<IPlaylist>(playlists.Length);
                 foreach (IPlaylist category in playlists)
                 {
-                    if (category.GetGameCount(showHidden, showEmpty) > 0)
+                    if (category.GetGameCount(showHidden, showBroken) > 0)
                     {
                         list.Add(category);
                     }
