@@ -190,8 +190,10 @@ namespace Caldafen.Bigbox.Controls
 			if(this.Transition == TransitionMode.Crossfade || this.Transition == TransitionMode.Crosslite)
 			{
 				// Waiting for Loaded means the listeners attach after XAML content has been added
-				// to Children.
-				this.Loaded += new RoutedEventHandler((o, e) => { this.AttachTransitionableContentListeners(); });
+				// to Children. They attach once: a later Loaded would add them again.
+				RoutedEventHandler onLoaded = null;
+				onLoaded = new RoutedEventHandler((o, e) => { this.Loaded -= onLoaded; this.AttachTransitionableContentListeners(); });
+				this.Loaded += onLoaded;
 			}
 			else if(this.Transition == TransitionMode.Fadeintro)
 			{

@@ -22,6 +22,9 @@ namespace Caldafen.Bigbox.Controls
 
 			this.SetupStoryboard();
 			this.UpdateTimeText();
+			// The timer runs while the clock is shown, so a removed clock is let go.
+			Loaded += (o, e) => this.UpdateTimeText();
+			Unloaded += (o, e) => _timer.Stop();
 		}
 
 		public bool Hour12
@@ -68,10 +71,11 @@ namespace Caldafen.Bigbox.Controls
 			//On hour update, reset timer:
 			if(_timer != null) { _timer.Stop(); }
 
-			//Perform initial hour calculations:
-			int hours = DateTime.Now.Hour;
-			int minutes = DateTime.Now.Minute;
-			int seconds = DateTime.Now.Second;
+			//Perform initial hour calculations, on one reading of the clock:
+			DateTime now = DateTime.Now;
+			int hours = now.Hour;
+			int minutes = now.Minute;
+			int seconds = now.Second;
 			string amPm = null;
 			
 			if(Hour12)

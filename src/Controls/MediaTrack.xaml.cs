@@ -260,8 +260,10 @@ namespace Caldafen.Bigbox.Controls
 				// from one non-null Uri to another reuses the existing player.
 				if (eventArgs.OldValue == null)
 				{
-					// Defer load of server-side player impl until source is pending
-					c.ConfigMediaPlayer(true);
+					// Defer load of server-side player impl until source is pending. Before
+					// Loaded, Loaded creates it, so it is configured once
+					if (c.IsLoaded)
+						c.ConfigMediaPlayer(true);
 				}
 				else if (eventArgs.NewValue == null)
 				{
@@ -364,7 +366,8 @@ namespace Caldafen.Bigbox.Controls
 					dtSpeedHack.Tick += (o, e) =>
 					{
 						dtSpeedHack.Stop();
-						_mediaPlayer.Speed = this.Speed;
+						if (_mediaPlayer != null)
+							_mediaPlayer.Speed = this.Speed;
 					};
 					dtSpeedHack.Start();
 				}
@@ -726,24 +729,27 @@ namespace Caldafen.Bigbox.Controls
 				Storyboard.SetTargetProperty(animOpacity, new PropertyPath(UIElement.OpacityProperty));
 				Storyboard.SetTarget(animOpacity, this);
 
-				// Create DoubleAnimation, animate Volume. Dependent on MediaElement.Volume target and is not relative
-				// to the 'user defined' volume target
+				// Create DoubleAnimation, animate Volume. It targets this control's Volume, which
+				// OnVolumePropertyChanged hands on to the player. It fades to and from the volume
+				// set on the control, and lets go of it when done, so later settings are heard
+				double volume = (double)GetAnimationBaseValue(VolumeProperty);
 				DoubleAnimationUsingKeyFrames animVolume = new DoubleAnimationUsingKeyFrames();
 				animVolume.BeginTime = TimeSpan.Zero;
+				animVolume.FillBehavior = FillBehavior.Stop;
 				animVolume.Duration = new Duration( new TimeSpan(0, 0, 0, 0, (int)durTotalMs) );
 
 				// Key Frame: 0%
 				if (percentFadeIn > 0)
 					animVolume.KeyFrames.Add( new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(0.00)) );
 				// Key Frame: [Fade]% - User defined
-				animVolume.KeyFrames.Add( new SplineDoubleKeyFrame(Volume, KeyTime.FromPercent(percentFadeIn)) );
+				animVolume.KeyFrames.Add( new SplineDoubleKeyFrame(volume, KeyTime.FromPercent(percentFadeIn)) );
 				// Key Frame: [100%-Fade]% - User defined
-				animVolume.KeyFrames.Add( new SplineDoubleKeyFrame(Volume, KeyTime.FromPercent(1.0 - percentFadeOut)) );
+				animVolume.KeyFrames.Add( new SplineDoubleKeyFrame(volume, KeyTime.FromPercent(1.0 - percentFadeOut)) );
 				// Key Frame: 100%
 				if (percentFadeOut > 0)
 					animVolume.KeyFrames.Add( new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(1.00)) );
 
-				Storyboard.SetTargetProperty(animVolume, new PropertyPath(MediaElement.VolumeProperty));
+				Storyboard.SetTargetProperty(animVolume, new PropertyPath(MediaTrack.VolumeProperty));
 				Storyboard.SetTarget(animVolume, this);
 
 				// Storyboard definition

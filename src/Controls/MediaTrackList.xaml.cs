@@ -46,7 +46,8 @@ namespace Caldafen.Bigbox.Controls
         private string[] _mediumExtensions;
         private List<Uri> _playlist = new List<Uri>();
         /// <summary>
-        /// Paths waiting to be built into a playlist. The field is null once built or cleared.
+        /// The paths the playlist is built from. The field is null once cleared, or once Path is set
+        /// to anything but the placeholder.
         /// </summary>
         private List<string> _playlistPathUris;
         /// <summary>
@@ -210,6 +211,8 @@ namespace Caldafen.Bigbox.Controls
         private static void OnPathChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
             MediaTrackList mtl = (MediaTrackList)dobj;
+            if (!URI_INDETERMINATE.Equals(eventArgs.NewValue))
+                mtl._playlistPathUris = null;
             // The flag is raised only while this class assigns Path itself, so the callback does
             // not overwrite a playlist already built.
             if (!mtl._onPathChangedBypassCreatePlaylist)
@@ -483,11 +486,10 @@ namespace Caldafen.Bigbox.Controls
                     }
                     else if (File.Exists(localPath))
                         foreach (string ext in mediumExt)
-                            if (localPath.EndsWith($".{ext}"))
+                            if (localPath.EndsWith($".{ext}", StringComparison.OrdinalIgnoreCase))
                             {
                                 // Reached only when a single file ends with one of the listed
-                                // extensions. EndsWith here is case-sensitive, so an upper-case
-                                // extension is not matched.
+                                // extensions, in any case, as in a directory.
                                 localPaths.Add(localPath);
                                 break;
                             }
@@ -628,7 +630,7 @@ namespace Caldafen.Bigbox.Controls
         }
         private void CreatePlaylist()
         {
-            if (Path != null)
+            if (Path != null && Path != URI_INDETERMINATE)
                 CreatePlaylistForPath();
             else
                 CreatePlaylistForUris();
@@ -647,7 +649,7 @@ namespace Caldafen.Bigbox.Controls
         private void CreatePlaylistForUris()
         {
             ClearPlaylist();
-            // Null means nothing is pending. The playlist then stays empty after ClearPlaylist,
+            // Null means no paths are set. The playlist then stays empty after ClearPlaylist,
             // which is how a null path clears it.
             if (_playlistPathUris != null)
             {
@@ -655,7 +657,6 @@ namespace Caldafen.Bigbox.Controls
                 // so we'll only apply it when uris differ from the ones 
                 // that were previously found.
                 _playlist = CreatePlaylist(_playlistPathUris, GetMediumExtensions(), Shuffle);
-                _playlistPathUris = null;
                 _onPathChangedBypassCreatePlaylist = true;
                 // The bypass flag keeps OnPathChanged from rebuilding the playlist out of this
                 // placeholder. Path then reads non-null for a list built from several paths.
@@ -675,8 +676,10 @@ namespace Caldafen.Bigbox.Controls
         private void OnTrackEnding(object sender, EventArgs e)
         {
             // The next track starts from TrackEnding, while hiding the old player waits for its
-            // TrackEnded. The two tracks therefore overlap for the crossfade.
-            PlayNext();
+            // TrackEnded. The two tracks therefore overlap for the crossfade. A one-item list has
+            // no next track: MediaTrack.Repeat loops it, or it ends.
+            if (_playlist.Count > 1)
+                PlayNext();
         }
 
         private void PlayNext()

@@ -176,8 +176,8 @@ namespace Caldafen.Bigbox.Controls
                 double min = FONT_SIZE_MIN;
                 double max = FONT_SIZE_MAX;
                 bool isDone = false;
-                // Bisection on font size. The last midpoint tried is kept, so the result sits
-                // within half a point of the fitting boundary.
+                // Bisection on font size. The largest size found to fit is kept, so the result
+                // sits within half a point of the fitting boundary.
                 while (!isDone)
                 {
                     tb.FontSize = (min + max) / 2.0;
@@ -215,7 +215,11 @@ namespace Caldafen.Bigbox.Controls
 
                     // Exact equality of measured doubles is rare, so this width check is what ends
                     // the loop. A zero-sized canvas drives the size towards 0.
-                    if (max - min <= 0.5) isDone = true;
+                    if (!isDone && max - min <= 0.5)
+                    {
+                        tb.FontSize = min;
+                        isDone = true;
+                    }
                 }
             }
         }

@@ -2,6 +2,7 @@ using Caldafen.Bigbox.Utils.Fu;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -232,13 +233,15 @@ namespace Caldafen.Bigbox.Controls
 				List<string> pathios = new List<string>();
 				if (Directory.Exists(path)) {
 					foreach (string ext in EXTS) {
-						pathios.AddRange(Directory.GetFiles(path, "*." + ext));
+						// A three-letter pattern also finds longer extensions ("*.tif" finds .tiff),
+						// so only the exact extension is kept.
+						pathios.AddRange(Directory.GetFiles(path, "*." + ext).Where(f => f.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase)));
 					}
 				} else if (File.Exists(path)) {
 					foreach (string ext in EXTS) {
-						// Case-sensitive suffix match. A single file outside EXTS gives an empty
+						// Suffix match in any case. A single file outside EXTS gives an empty
 						// playlist.
-						if (path.EndsWith("." + ext)) {
+						if (path.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase)) {
 							pathios.Add(path);
 							break;
 						}
@@ -336,15 +339,15 @@ namespace Caldafen.Bigbox.Controls
 			DoubleAnimationUsingKeyFrames double1 = new DoubleAnimationUsingKeyFrames();
 			double1.Duration = TimeSpan.FromSeconds(1.0);
 			double1.KeyFrames.Add(new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(0.0)));
-			// Fades up to this control's Opacity, not to 1, so a partially transparent looper
-			// keeps its level.
-			double1.KeyFrames.Add(new SplineDoubleKeyFrame(Opacity, KeyTime.FromPercent(1.0)));
+			// Fades up to 1: the images already show through this control's Opacity, so a
+			// partially transparent looper keeps its level.
+			double1.KeyFrames.Add(new SplineDoubleKeyFrame(1.0, KeyTime.FromPercent(1.0)));
 			Storyboard.SetTargetProperty(double1, new PropertyPath(UIElement.OpacityProperty));
 			Storyboard.SetTarget(double1, imgNEW);
 
 			DoubleAnimationUsingKeyFrames double2 = new DoubleAnimationUsingKeyFrames();
 			double2.Duration = TimeSpan.FromSeconds(1.0);
-			double2.KeyFrames.Add(new SplineDoubleKeyFrame(Opacity, KeyTime.FromPercent(0.0)));
+			double2.KeyFrames.Add(new SplineDoubleKeyFrame(1.0, KeyTime.FromPercent(0.0)));
 			double2.KeyFrames.Add(new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(1.0)));
 			Storyboard.SetTargetProperty(double2, new PropertyPath(UIElement.OpacityProperty));
 			Storyboard.SetTarget(double2, imgOLD);

@@ -108,6 +108,8 @@ namespace Caldafen.Bigbox.Controls
         {
             VideoLooperFramed me = (VideoLooperFramed)dobj;
             me.vlooper.PlayerImpl = (MediaPlayerImpl)eventArgs.NewValue;
+            // The engine decides between the CRT grid and the flat grid.
+            me.LayoutScreenElements(true);
         }
 
         #region Player Impl Pooled
@@ -321,8 +323,8 @@ namespace Caldafen.Bigbox.Controls
         }
 
         /// <summary>
-        /// Hiding takes effect at once. Showing is delayed by 100 ms and is skipped when the
-        /// backing is already visible.
+        /// Hiding takes effect at once. Showing is delayed by 100 ms, is skipped when the backing
+        /// is already visible, and is dropped when the frame has been cleared meanwhile.
         /// </summary>
         protected void SetVisibility4ImageFrameBlackBG(bool visible)
         {
@@ -337,7 +339,8 @@ namespace Caldafen.Bigbox.Controls
                 dt.Tick += delegate(object o, EventArgs e)
                 {
                     dt.Stop();
-                    this.imgFrameBlackBG.Visibility = Visibility.Visible;
+                    if (FramePath != null)
+                        this.imgFrameBlackBG.Visibility = Visibility.Visible;
                 };
                 dt.Start();
             }
