@@ -226,7 +226,7 @@ namespace Caldafen.Bigbox.Plugins
             this.stackPanel.Children.Clear();
             foreach (FieldNames field in _fieldsOrdered)
             {
-                if (_mapField2Img.ContainsKey(field))
+                if (_mapField2Img.ContainsKey(field) && _mapField2Img[field] != null)
                 {
                     stackPanel.Children.Add(_mapField2Img[field]);
                 }

@@ -274,13 +274,13 @@ namespace Caldafen.Bigbox.Plugins
             //    Pixel dims needed because Star dims can't be zero and inner workings need a zero not small nubbin dims
             // CYNICAL METADATA ROW WEIGHTS...
 
+            // maxRow counts the rows of the placed fields only, so fields left out take no room.
+            int maxRow = gridRowIndex;
             gridRowIndex = 0;
-            // maxRow counts every ordered field, mapped or not.
-            int maxRow = _fieldsOrdered.Count * 2;
-            // With 4 fields, tag rows get 80/4 = 20 stars and spacers get 20/4 - 1 = 4, across
-            // rows 0 to 7. With no fields, the divisions give infinity as doubles, but maxRow is
-            // 0, so every row is zeroed.
-            double wTag = 80.0 / _fieldsOrdered.Count, wVal = 20.0 / _fieldsOrdered.Count - 1.0;
+            // With 4 placed fields, tag rows get 80/4 = 20 stars and spacers get 20/4 - 1 = 4,
+            // across rows 0 to 7. With none, the divisions give infinity as doubles, but maxRow
+            // is 0, so every row is zeroed.
+            double wTag = 80.0 / (maxRow / 2), wVal = 20.0 / (maxRow / 2) - 1.0;
 
 
             foreach (RowDefinition rdf in grid.RowDefinitions)

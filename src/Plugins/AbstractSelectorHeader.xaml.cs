@@ -225,8 +225,8 @@ namespace Caldafen.Bigbox.Plugins
                 string textToUse1 = TextForced;
                 string textToUse2 = null;
 
-                // Forced text wins over conjured text. The subtitle then stays null and becomes a
-                // padding-only row.
+                // Forced text wins over conjured text. It splits into title and subtitle as in
+                // OnTextForcedPropertyChanged, and only the title follows UppercaseForced.
                 if (TextForced == null || TextForced.Length == 0)
                 {
                     Tuple<string, string> conjuredText = ConjureTextToUse(filterType, filterValue, platform, category, playlist, game);
@@ -241,6 +241,14 @@ namespace Caldafen.Bigbox.Plugins
                         textToUse1 = conjuredText.Item1;
                         textToUse2 = conjuredText.Item2;
                     }
+                }
+                else
+                {
+                    string[] textForcedMany = TextForced.Split(new string[] { ":@:" }, StringSplitOptions.RemoveEmptyEntries);
+                    textToUse1 = textForcedMany.Length > 0 ? textForcedMany[0] : string.Empty;
+                    textToUse2 = textForcedMany.Length > 1 ? textForcedMany[1] : null;
+                    if (this.UppercaseForced)
+                        textToUse1 = textToUse1.ToUpper();
                 }
 
                 textToUse2 = FormatSubheaderText(textToUse2);

@@ -539,12 +539,12 @@ namespace Caldafen.Bigbox.Plugins {
 
 				// Dynamically create a list of games according to its playlist
 				List<string> mediaList = new List<string>();
-				// Collects each playlist game's video that exists, prefixed with the autopath
-				// root. This list is not trimmed by AllowMultipleVideos.
+				// Collects each playlist game's video that exists, by the path that was checked.
+				// This list is not trimmed by AllowMultipleVideos.
 				IGame[] routed = playlist.GetAllGames(!this.Shuffle);
 				foreach (IGame game in routed) {
 					if (File.Exists(game.GetVideoPath(false))) {
-						mediaList.Add(this.GetAutopathRoot() + game.GetVideoPath(false));
+						mediaList.Add(game.GetVideoPath(false));
 					}
 				}
 

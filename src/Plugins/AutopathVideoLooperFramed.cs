@@ -292,7 +292,8 @@ namespace Caldafen.Bigbox.Plugins
 				}
 			}
 
-			// An entry is returned only when its frame image exists on disk.
+			// An entry is returned only when its frame image exists on disk; else its path is not
+			// reported either.
 			if (fiRet != null)
 			{
 				framePath = $"{FramePathRoot}\\{relDir}\\{fiRet.Path}";
@@ -301,6 +302,7 @@ namespace Caldafen.Bigbox.Plugins
 				{
 					return fiRet;
 				}
+				framePath = null;
 			}
 
 			return null;
@@ -538,9 +540,9 @@ namespace Caldafen.Bigbox.Plugins
 				_frameName = name;
 				_framePath = path;
 				_videoPos = vpos;
-				// A null or unparsable curvature becomes 0.0; parsing follows the current
-				// culture's decimal separator.
-				if (!double.TryParse(crtc, out _crtCurve))
+				// A null or unparsable curvature becomes 0.0; the decimal point is '.' on any
+				// system culture, as for the video position.
+				if (!double.TryParse(crtc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _crtCurve))
 				{
 					_crtCurve = 0.0;
 				}

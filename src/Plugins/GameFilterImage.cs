@@ -93,14 +93,14 @@ namespace Caldafen.Bigbox.Plugins
         }
 
         /// <summary>
-        /// Only an unfiltered selection yields an image, platform before playlist; Disc and any
-        /// other type give null.
+        /// Only a game listed by platform or playlist yields an image, platform before playlist;
+        /// Disc and any other type give null.
         /// </summary>
         private string ConjureImageToUse(FilterType filterType, string filterValue, IPlatform platform,
             IPlatformCategory category, IPlaylist playlist, IGame game)
         {
             //ignore game and other images, this is only for platform:
-            if (filterType == FilterType.None)
+            if (filterType == FilterType.Platform || filterType == FilterType.NormalPlaylist)
             {
                 if (platform != null)
                 {
