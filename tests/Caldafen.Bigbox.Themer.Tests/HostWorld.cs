@@ -99,10 +99,11 @@ namespace Caldafen.Bigbox.Themer.Tests
 
         /// <summary>
         /// Rewrites a file beside the host and waits for the settings class to raise SettingsChanged.
+        /// The writer holds the file for heldMs after writing, as a slow writer does.
         /// Under Mono the watcher's event names a path that does not exist, so each settings class
         /// reloads only once a run: each file is rewritten by one test only, and not back.
         /// </summary>
-        public static bool Rewrite(Utils.Db.AbstractSettings settings, string file, string xml)
+        public static bool Rewrite(Utils.Db.AbstractSettings settings, string file, string xml, int heldMs = 0)
         {
             using (var changed = new ManualResetEventSlim())
             {
@@ -110,7 +111,12 @@ namespace Caldafen.Bigbox.Themer.Tests
                 settings.SettingsChanged += handler;
                 try
                 {
-                    File.WriteAllText($"{DataDir}{file}", xml);
+                    using (var writer = new StreamWriter(new FileStream($"{DataDir}{file}", FileMode.Create, FileAccess.Write, FileShare.None)))
+                    {
+                        writer.Write(xml);
+                        writer.Flush();
+                        Thread.Sleep(heldMs);
+                    }
                     return changed.Wait(TimeSpan.FromSeconds(10));
                 }
                 finally

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Caldafen.Bigbox.Utils;
 using Caldafen.Bigbox.Utils.Db;
 using Caldafen.Bigbox.Utils.Fu;
+using Caldafen.Bigbox.Utils.Media;
 using Unbroken.LaunchBox.Plugins;
 using Unbroken.LaunchBox.Plugins.Standin;
 using Xunit;
@@ -106,6 +107,9 @@ namespace Caldafen.Bigbox.Themer.Tests
             // An empty priority element reads as one unknown type; a missing one stays null.
             Assert.Equal(new[] { LaunchboxImageType.NONE }, LaunchboxSettings.Instance.Image.Priorities4BoxBack);
             Assert.Null(LaunchboxSettings.Instance.Image.Priorities4Cart3D);
+
+            // No VideoPlaybackEngine: pooled players of the default engine are VLC players.
+            Assert.Equal(MediaPlayerImpl.VLC, MediaPlayerFactory.Instance.GetDefaultMediaPlayerImpl());
         }
     }
 }

@@ -25,7 +25,8 @@ namespace Caldafen.Bigbox.Themer.Tests
             var settings = LaunchboxSettings.Instance;
             Assert.Null(settings.Image.Priorities4Box3D);
 
-            Assert.True(HostWorld.Rewrite(settings, "Settings.xml", HostWorld.SettingsXml.Replace("</Settings>", "<Box3dImageTypePriorities>Box - 3D</Box3dImageTypePriorities></Settings>")));
+            // The writer still holds the file when the watcher reads it, so the retry reads it.
+            Assert.True(HostWorld.Rewrite(settings, "Settings.xml", HostWorld.SettingsXml.Replace("</Settings>", "<Box3dImageTypePriorities>Box - 3D</Box3dImageTypePriorities></Settings>"), heldMs: 1500));
             Assert.Equal(new[] { LaunchboxImageType.Box3D }, settings.Image.Priorities4Box3D);
         }
     }

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Windows.Threading;
+using System.Threading.Tasks;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace Caldafen.Bigbox.Utils.Db
@@ -27,9 +28,9 @@ namespace Caldafen.Bigbox.Utils.Db
         public event EventHandler SettingsChanged;
 
         /// <summary>
-        /// Returns the subclass result only after a successful read, and false for a missing file.
-        /// On IOException it returns false and schedules a retry after one second, up to three
-        /// times; a retry that succeeds raises SettingsChanged itself.
+        /// Returns the subclass result only after a successful read, and false for a missing or
+        /// malformed file. On IOException it returns false and schedules a retry after one second,
+        /// up to three times; a retry that succeeds raises SettingsChanged itself.
         /// </summary>
         private Boolean LoadSettingsFromDisk(
             Boolean firstCall = false, Int32 retryCount = 0)
@@ -58,12 +59,10 @@ namespace Caldafen.Bigbox.Utils.Db
                 {
                     if (retryCount < 3)
                     {
-                        DispatcherTimer dt
-                            = new DispatcherTimer();
-                        dt.Interval = TimeSpan.FromMilliseconds(1000);
-                        dt.Tick += (o, e1) =>
+                        // A timer of its own: the watcher calls on a pool thread, whose dispatcher
+                        // never runs.
+                        Task.Delay(1000).ContinueWith(t =>
                         {
-                            dt.Stop();
                             if (LoadSettingsFromDisk(
                                 false, retryCount + 1))
                             {
@@ -71,9 +70,12 @@ namespace Caldafen.Bigbox.Utils.Db
                                 SettingsChanged?.Invoke(
                                     this, EventArgs.Empty);
                             }
-                        };
-                        dt.Start();
+                        });
                     }
+                }
+                catch (XmlException)
+                {
+                    // The settings keep their values until the file is saved whole.
                 }
             }
 

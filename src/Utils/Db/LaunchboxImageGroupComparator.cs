@@ -15,7 +15,7 @@ namespace Caldafen.Bigbox.Utils.Db
 
         private static readonly Object STATIC_LOCK = new Object();
         private static Dictionary<LaunchboxImageGroup, String> MAP_GROUPS = null;
-        private static Dictionary<String, LaunchboxImageGroup> MAP_GROUPS_FLIPPED;
+        private static volatile Dictionary<String, LaunchboxImageGroup> MAP_GROUPS_FLIPPED;
 
 
 
@@ -47,11 +47,12 @@ namespace Caldafen.Bigbox.Utils.Db
         private static void BarkBarkMapOfGroups()
         {
             // The check is repeated inside the lock so that only the first caller builds the maps.
-            if (MAP_GROUPS == null)
+            // The reverse map is set last, once both are whole, so it is the one checked.
+            if (MAP_GROUPS_FLIPPED == null)
             {
                 lock (STATIC_LOCK)
                 {
-                    if (MAP_GROUPS == null)
+                    if (MAP_GROUPS_FLIPPED == null)
                     {
                         BuildMapOfGroups();
                     }
@@ -73,11 +74,12 @@ namespace Caldafen.Bigbox.Utils.Db
 
             // The reverse map assumes folder names are distinct. If two groups shared a name, only
             // one group could be found from it.
-            MAP_GROUPS_FLIPPED = new Dictionary<String, LaunchboxImageGroup>(MAP_GROUPS.Count);
+            Dictionary<String, LaunchboxImageGroup> flipped = new Dictionary<String, LaunchboxImageGroup>(MAP_GROUPS.Count);
             foreach (LaunchboxImageGroup group in MAP_GROUPS.Keys)
             {
-                MAP_GROUPS_FLIPPED[MAP_GROUPS[group]] = group;
+                flipped[MAP_GROUPS[group]] = group;
             }
+            MAP_GROUPS_FLIPPED = flipped;
         }
 
     }

@@ -12,7 +12,7 @@ namespace Caldafen.Bigbox.Utils.Db
 
         private static readonly Object STATIC_LOCK = new Object();
         private static Dictionary<LaunchboxImageType, String> MAP_TYPES = null;
-        private static Dictionary<String, LaunchboxImageType> MAP_TYPES_FLIPPED;
+        private static volatile Dictionary<String, LaunchboxImageType> MAP_TYPES_FLIPPED;
 
 
 
@@ -45,12 +45,13 @@ namespace Caldafen.Bigbox.Utils.Db
         private static void BarkBarkMapOfTypes()
         {
             // The outer check skips the lock once the maps exist. The inner check stops a thread
-            // that waited on the lock from building them a second time.
-            if (MAP_TYPES == null)
+            // that waited on the lock from building them a second time. The reverse map is set
+            // last, once both are whole, so it is the one checked.
+            if (MAP_TYPES_FLIPPED == null)
             {
                 lock (STATIC_LOCK)
                 {
-                    if (MAP_TYPES == null)
+                    if (MAP_TYPES_FLIPPED == null)
                     {
                         BuildMapOfTypes();
                     }
@@ -96,11 +97,12 @@ namespace Caldafen.Bigbox.Utils.Db
 
             // Each name must be unique, or the reverse lookup loses a type. The default string
             // comparer makes lookups case-sensitive.
-            MAP_TYPES_FLIPPED = new Dictionary<String, LaunchboxImageType>(MAP_TYPES.Count);
+            Dictionary<String, LaunchboxImageType> flipped = new Dictionary<String, LaunchboxImageType>(MAP_TYPES.Count);
             foreach (LaunchboxImageType type in MAP_TYPES.Keys)
             {
-                MAP_TYPES_FLIPPED[MAP_TYPES[type]] = type;
+                flipped[MAP_TYPES[type]] = type;
             }
+            MAP_TYPES_FLIPPED = flipped;
         }
 
     }

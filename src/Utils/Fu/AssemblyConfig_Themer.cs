@@ -185,7 +185,7 @@ internal class AssemblyConfig_Themer
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
-					if (!_map_Categories.ContainsKey(cleanVal))
+					if (!_map_Categories.ContainsKey(cleanVal.ToUpper()))
 					{
 						// The map key is upper-cased to match the Resolve lookups.
 						_map_Categories[cleanVal.ToUpper()] = cleanKey;
@@ -196,7 +196,7 @@ internal class AssemblyConfig_Themer
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
-					if (!_map_Emulator.ContainsKey(cleanVal))
+					if (!_map_Emulator.ContainsKey(cleanVal.ToUpper()))
 					{
 						_map_Emulator[cleanVal.ToUpper()] = cleanKey;
 					}
@@ -206,7 +206,7 @@ internal class AssemblyConfig_Themer
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
-					if (!_map_GameEsrbRatings.ContainsKey(cleanVal))
+					if (!_map_GameEsrbRatings.ContainsKey(cleanVal.ToUpper()))
 					{
 						_map_GameEsrbRatings[cleanVal.ToUpper()] = cleanKey;
 					}
@@ -216,7 +216,7 @@ internal class AssemblyConfig_Themer
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
-					if (!_map_GameGenres.ContainsKey(cleanVal))
+					if (!_map_GameGenres.ContainsKey(cleanVal.ToUpper()))
 					{
 						_map_GameGenres[cleanVal.ToUpper()] = cleanKey;
 					}
@@ -226,7 +226,7 @@ internal class AssemblyConfig_Themer
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
-					if (!_map_GamePlayModes.ContainsKey(cleanVal))
+					if (!_map_GamePlayModes.ContainsKey(cleanVal.ToUpper()))
 					{
 						_map_GamePlayModes[cleanVal.ToUpper()] = cleanKey;
 					}
@@ -236,7 +236,7 @@ internal class AssemblyConfig_Themer
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
-					if (!_map_Platforms.ContainsKey(cleanVal))
+					if (!_map_Platforms.ContainsKey(cleanVal.ToUpper()))
 					{
 						_map_Platforms[cleanVal.ToUpper()] = cleanKey;
 					}

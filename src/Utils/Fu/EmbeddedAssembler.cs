@@ -21,6 +21,10 @@ namespace Caldafen.Bigbox.Utils.Fu
         private readonly Dictionary<String, String> LIB32 = new Dictionary<String, String>();
         private readonly Dictionary<String, String> LIB64 = new Dictionary<String, String>();
 
+        /// <summary>
+        /// Assemblies already loaded, by the resource they came from, so a name resolved again gets
+        /// the same assembly.
+        /// </summary>
         private readonly Dictionary<String, Assembly> dic = new Dictionary<String, Assembly>();
 
         private EmbeddedAssembler()
@@ -102,6 +106,11 @@ namespace Caldafen.Bigbox.Utils.Fu
                         }
                         if (fullname.EndsWith(".zip"))
                         {
+                            // An earlier extraction is replaced, since extracting over it throws.
+                            if (Directory.Exists(zippedName))
+                            {
+                                Directory.Delete(zippedName, true);
+                            }
                             ZipFile.ExtractToDirectory(fullname, zippedName);
                             File.Delete(fullname);
                             return zippedName;
@@ -169,7 +178,8 @@ namespace Caldafen.Bigbox.Utils.Fu
         private Assembly AssemblyResolveHandler(
             Object sender, ResolveEventArgs args)
         {
-            var asm = Assembly.GetCallingAssembly();
+            // The runtime raises the event, so the resources are looked up in this assembly.
+            var asm = Assembly.GetExecutingAssembly();
             var asmName = asm.FullName.Split(',')[0];
 
             if (args.Name != null)
@@ -197,6 +207,11 @@ namespace Caldafen.Bigbox.Utils.Fu
             // Uses the singleton lock, so loads and dictionary updates happen one at a time.
             lock (SINGLETON_LOCK)
             {
+                if (dic.ContainsKey(embeddedResource))
+                {
+                    return dic[embeddedResource];
+                }
+
                 Byte[] assemblyData = null;
 
                 using (Stream stream = containingAsm.GetManifestResourceStream(embeddedResource))
@@ -213,7 +228,7 @@ namespace Caldafen.Bigbox.Utils.Fu
                     try
                     {
                         Assembly res = Assembly.Load(assemblyData);
-                        dic.Add(res.FullName, res);
+                        dic.Add(embeddedResource, res);
                         return res;
                     }
                     catch { }
@@ -260,7 +275,7 @@ namespace Caldafen.Bigbox.Utils.Fu
 
                 // LoadFile loads from this exact path and skips probing.
                 Assembly asm2 = Assembly.LoadFile(tempFile);
-                dic.Add(asm2.FullName, asm2);
+                dic.Add(embeddedResource, asm2);
                 return asm2;
             }
         }    // Load

@@ -41,7 +41,7 @@ namespace Caldafen.Bigbox.Utils.Fu
         /// <summary>
         /// Null or empty text returns Size.Empty, whose sides are negative infinity rather than
         /// zero, so callers check IsEmpty. No width limit is set, so text is measured without
-        /// wrapping.
+        /// wrapping. The text is laid out at the pixels per DIP that dip inverts.
         /// </summary>
         public static Size MeasureText(TextBlock tb, Size dip)
         {
@@ -61,7 +61,7 @@ namespace Caldafen.Bigbox.Utils.Fu
                     tb.FontStretch),
                 tb.FontSize,
                 Brushes.Black,
-                dip.Width);
+                1.0 / dip.Width);
 
             return new Size(ft.Width, ft.Height);
         }    // MeasureText
@@ -356,6 +356,8 @@ namespace Caldafen.Bigbox.Utils.Fu
                 (int)elem.RenderSize.Width, (int)elem.RenderSize.Height,
                 96, 96, PixelFormats.Pbgra32);
             rtb.Render(elem);
+            // Frozen, so the image can be read on another thread, as SaveImageAsync does.
+            rtb.Freeze();
             if (!deAlpha)
             {
                 img.Source = rtb;
@@ -366,6 +368,7 @@ namespace Caldafen.Bigbox.Utils.Fu
                 BitmapSource converted = new FormatConvertedBitmap(
                     rtb, PixelFormats.Bgr24, null, 0);
                 WriteableBitmap final = new WriteableBitmap(converted);
+                final.Freeze();
                 img.Source = final;
             }
         }    // SetImageSource

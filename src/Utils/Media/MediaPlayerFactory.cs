@@ -78,6 +78,8 @@ public class  MediaPlayerFactory
     /// </summary>
     public MediaPlayerImpl GetDefaultMediaPlayerImpl()
     {
-        return BigboxSettings.Instance.Video.VideoPlaybackEngine;
+        // A setting of Default means VLC, as in CreateMediaPlayer.
+        MediaPlayerImpl impl = BigboxSettings.Instance.Video.VideoPlaybackEngine;
+        return impl == MediaPlayerImpl.Default ? MediaPlayerImpl.VLC : impl;
     }
 }

@@ -194,7 +194,7 @@ internal class MediaPlayer_XTHREAD : Grid, IMediaPlayer
 
     public void Dispose()
     {
-        // Unlike the control calls, disposal runs synchronously on the calling thread.
-        _mpWrapped.Dispose();
+        // Queued like the control calls, so it runs on the owning thread after them.
+        this.Dispatcher.InvokeAsync(() => _mpWrapped.Dispose(), _priority);
     }
 }
