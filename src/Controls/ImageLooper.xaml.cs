@@ -25,7 +25,7 @@ namespace Caldafen.Bigbox.Controls
 		/// for odd-length lists so the first image never loads into the control still showing the
 		/// last one.
 		/// </summary>
-		private int                   _mod4img1;
+		private int                   _img1Parity;
 		private bool                  _windowListenerAdded;
 		private PauseableTimer        _disptimer;
 
@@ -196,7 +196,7 @@ namespace Caldafen.Bigbox.Controls
 			_disptimer.Reset();
 			_playlistCursor = 0;
 			// Resets slot parity so the next start puts position 0 in img1.
-			_mod4img1 = 0;
+			_img1Parity = 0;
 			img1.Visibility = Visibility.Hidden;
 			img2.Visibility = Visibility.Hidden;
 			img1.Source = null;
@@ -229,20 +229,20 @@ namespace Caldafen.Bigbox.Controls
 			ClearPlaylist();
 
 			if (Path != null) {
-				string       path    = SwissArmyTools.ConvertUriToLocalPath(Path);
-				List<string> pathios = new List<string>();
+				string       path      = SwissArmyTools.ConvertUriToLocalPath(Path);
+				List<string> filePaths = new List<string>();
 				if (Directory.Exists(path)) {
 					foreach (string ext in EXTS) {
 						// A three-letter pattern also finds longer extensions ("*.tif" finds .tiff),
 						// so only the exact extension is kept.
-						pathios.AddRange(Directory.GetFiles(path, "*." + ext).Where(f => f.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase)));
+						filePaths.AddRange(Directory.GetFiles(path, "*." + ext).Where(f => f.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase)));
 					}
 				} else if (File.Exists(path)) {
 					foreach (string ext in EXTS) {
 						// Suffix match in any case. A single file outside EXTS gives an empty
 						// playlist.
 						if (path.EndsWith("." + ext, StringComparison.OrdinalIgnoreCase)) {
-							pathios.Add(path);
+							filePaths.Add(path);
 							break;
 						}
 					}
@@ -251,20 +251,20 @@ namespace Caldafen.Bigbox.Controls
 				// Fisher-Yates shuffle: each pass swaps a random item from the unshuffled front
 				// into the last unshuffled slot, then shrinks that range by one.
 				if (Shuffle) {
-					int count = pathios.Count;
+					int count = filePaths.Count;
 					Random rand = new Random();
 					while (count > 1) {
 						int k = rand.Next(0, count) % count;
 						count--;
-						string temp = pathios[k];
-						pathios[k] = pathios[count];
-						pathios[count] = temp;
+						string temp = filePaths[k];
+						filePaths[k] = filePaths[count];
+						filePaths[count] = temp;
 					}
 				}
 
-				_playlist = new List<Uri>(pathios.Count);
-				foreach (string pathio in pathios) {
-					_playlist.Add(new Uri(pathio));
+				_playlist = new List<Uri>(filePaths.Count);
+				foreach (string filePath in filePaths) {
+					_playlist.Add(new Uri(filePath));
 				}
 			}
 			SetupBackgroundColor();
@@ -295,14 +295,14 @@ namespace Caldafen.Bigbox.Controls
 				// Example with 3 items: positions 0, 1, 2 go to img1, img2, img1. Without the
 				// flip, position 0 would reuse img1 while it still shows item 2.
 				if (_playlist.Count % 2 == 1) {
-					_mod4img1 = _mod4img1 == 0 ? 1 : 0;
+					_img1Parity = _img1Parity == 0 ? 1 : 0;
 				}
 			}
 
-			Image imgNEW = (_playlistCursor % 2) == _mod4img1 ? img1 : img2;
+			Image imgNEW = (_playlistCursor % 2) == _img1Parity ? img1 : img2;
 			Image imgOLD = imgNEW == img1 ? img2 : img1;
 			SwissArmyTools.SetImageSourceAsync(imgNEW, _playlist[_playlistCursor++], true);
-			TransitionGogogo(imgNEW, imgOLD);
+			StartTransition(imgNEW, imgOLD);
 		}
 
 		private void SetupBackgroundColor()
@@ -316,45 +316,45 @@ namespace Caldafen.Bigbox.Controls
 			gridParent.Background = Brushes.Black;
 		}
 
-		private void TransitionGogogo(Image imgNEW, Image imgOLD)
+		private void StartTransition(Image imgNEW, Image imgOLD)
 		{
 			switch (Transition) {
-			case TransitionMode.None: TransitionGogogo_NONE(imgNEW, imgOLD); break;
-			case TransitionMode.Fade: TransitionGogogo_FADE(imgNEW, imgOLD); break;
+			case TransitionMode.None: StartTransition_NONE(imgNEW, imgOLD); break;
+			case TransitionMode.Fade: StartTransition_FADE(imgNEW, imgOLD); break;
 			}
 		}
 
-		private void TransitionGogogo_NONE(Image imgNEW, Image imgOLD)
+		private void StartTransition_NONE(Image imgNEW, Image imgOLD)
 		{
 			imgNEW.Visibility = Visibility.Visible;
 			imgOLD.Visibility = Visibility.Hidden;
 			_disptimer.Restart();
 		}
 
-		private void TransitionGogogo_FADE(Image imgNEW, Image imgOLD)
+		private void StartTransition_FADE(Image imgNEW, Image imgOLD)
 		{
 			imgNEW.Visibility = Visibility.Visible;
 			imgOLD.Visibility = Visibility.Visible;
 
-			DoubleAnimationUsingKeyFrames double1 = new DoubleAnimationUsingKeyFrames();
-			double1.Duration = TimeSpan.FromSeconds(1.0);
-			double1.KeyFrames.Add(new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(0.0)));
+			DoubleAnimationUsingKeyFrames fadeIn = new DoubleAnimationUsingKeyFrames();
+			fadeIn.Duration = TimeSpan.FromSeconds(1.0);
+			fadeIn.KeyFrames.Add(new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(0.0)));
 			// Fades up to 1: the images already show through this control's Opacity, so a
 			// partially transparent looper keeps its level.
-			double1.KeyFrames.Add(new SplineDoubleKeyFrame(1.0, KeyTime.FromPercent(1.0)));
-			Storyboard.SetTargetProperty(double1, new PropertyPath(UIElement.OpacityProperty));
-			Storyboard.SetTarget(double1, imgNEW);
+			fadeIn.KeyFrames.Add(new SplineDoubleKeyFrame(1.0, KeyTime.FromPercent(1.0)));
+			Storyboard.SetTargetProperty(fadeIn, new PropertyPath(UIElement.OpacityProperty));
+			Storyboard.SetTarget(fadeIn, imgNEW);
 
-			DoubleAnimationUsingKeyFrames double2 = new DoubleAnimationUsingKeyFrames();
-			double2.Duration = TimeSpan.FromSeconds(1.0);
-			double2.KeyFrames.Add(new SplineDoubleKeyFrame(1.0, KeyTime.FromPercent(0.0)));
-			double2.KeyFrames.Add(new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(1.0)));
-			Storyboard.SetTargetProperty(double2, new PropertyPath(UIElement.OpacityProperty));
-			Storyboard.SetTarget(double2, imgOLD);
+			DoubleAnimationUsingKeyFrames fadeOut = new DoubleAnimationUsingKeyFrames();
+			fadeOut.Duration = TimeSpan.FromSeconds(1.0);
+			fadeOut.KeyFrames.Add(new SplineDoubleKeyFrame(1.0, KeyTime.FromPercent(0.0)));
+			fadeOut.KeyFrames.Add(new SplineDoubleKeyFrame(0.0, KeyTime.FromPercent(1.0)));
+			Storyboard.SetTargetProperty(fadeOut, new PropertyPath(UIElement.OpacityProperty));
+			Storyboard.SetTarget(fadeOut, imgOLD);
 
 			Storyboard storyboard = new Storyboard
 			{
-				Children = { double1, double2 },
+				Children = { fadeIn, fadeOut },
 			};
 			// The timer restarts only after the 1 s fade ends, so each image stays on screen for
 			// Duration plus about one second.

@@ -168,30 +168,30 @@ namespace Caldafen.Bigbox.Controls
 
 		private void SetupScrollAnimation_TYPEWRITER()
 		{
-			double w1    = housingCanvas.ActualWidth;
-			double w2    = SwissArmyTools.MeasureText(stb.GetTextBlock()).Width;
-			double delta = w2 - w1;
+			double canvasWidth = housingCanvas.ActualWidth;
+			double textWidth   = SwissArmyTools.MeasureText(stb.GetTextBlock()).Width;
+			double delta       = textWidth - canvasWidth;
 			// Text that fits gets no animation and stays at its unanimated position.
 			if (delta > 0) {
-				// Average character width, so standard is how many characters overflow. Example:
-				// canvas 200 wide, text 500 wide with 50 characters gives 10 per character, delta
-				// 300, standard 30.
-				double hey1       = w2 / stb.Text.Length;
-				double standard   = delta / hey1;
+				// Average character width, so overflowChars is how many characters overflow.
+				// Example: canvas 200 wide, text 500 wide with 50 characters gives 10 per
+				// character, delta 300, overflowChars 30.
+				double charWidth     = textWidth / stb.Text.Length;
+				double overflowChars = delta / charWidth;
 
 				// ScrollSpeed is the time per ten characters. With 30 overflowing and 5 s, the
 				// slide takes 15 s; the return at the 2 s default takes 6 s.
-				TimeSpan scrolll  = TimeSpan.FromMilliseconds(standard / 10 * ScrollSpeed.TotalMilliseconds);
-				TimeSpan scrollll = TimeSpan.FromMilliseconds(standard / 10 * ScrollSpeedReverse.TotalMilliseconds);
+				TimeSpan scrollOut  = TimeSpan.FromMilliseconds(overflowChars / 10 * ScrollSpeed.TotalMilliseconds);
+				TimeSpan scrollBack = TimeSpan.FromMilliseconds(overflowChars / 10 * ScrollSpeedReverse.TotalMilliseconds);
 
 				DoubleAnimationUsingKeyFrames doubleAnimation = new DoubleAnimationUsingKeyFrames();
 				// Hold at 0 for ScrollDelayBeg, then slide to -delta so the text's end meets the
 				// right edge. Hold for ScrollDelayEnd, then slide back. The cycle repeats forever.
 				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, TimeSpan.Zero));
 				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(0, ScrollDelayBeg));
-				doubleAnimation.KeyFrames.Add(new LinearDoubleKeyFrame(-delta, ScrollDelayBeg + scrolll));
-				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(-delta, ScrollDelayBeg + scrolll + ScrollDelayEnd));
-				doubleAnimation.KeyFrames.Add(new LinearDoubleKeyFrame(0, scrollll + ScrollDelayBeg + scrolll + ScrollDelayEnd));
+				doubleAnimation.KeyFrames.Add(new LinearDoubleKeyFrame(-delta, ScrollDelayBeg + scrollOut));
+				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(-delta, ScrollDelayBeg + scrollOut + ScrollDelayEnd));
+				doubleAnimation.KeyFrames.Add(new LinearDoubleKeyFrame(0, scrollBack + ScrollDelayBeg + scrollOut + ScrollDelayEnd));
 
 				Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath(Canvas.LeftProperty));
 				// The target is resolved by name within this control, so stb must keep its x:Name.
@@ -206,20 +206,20 @@ namespace Caldafen.Bigbox.Controls
 
 		private void SetupScrollAnimation_WRAPAROUND()
 		{
-			double w1 = housingCanvas.ActualWidth;
-			double w2 = SwissArmyTools.MeasureText(stb.GetTextBlock()).Width;
+			double canvasWidth = housingCanvas.ActualWidth;
+			double textWidth   = SwissArmyTools.MeasureText(stb.GetTextBlock()).Width;
 
-			if (w2 - w1 > 0.0) {
+			if (textWidth - canvasWidth > 0.0) {
 				// Uses the full text length, not the overflow: 50 characters at 5 s take 25 s.
 				TimeSpan scroll = TimeSpan.FromMilliseconds((stb.Text.Length / 10.0) * ScrollSpeed.TotalMilliseconds);
 
 				DoubleAnimationUsingKeyFrames doubleAnimation = new DoubleAnimationUsingKeyFrames();
-				// Starts just past the right edge (w1) and ends fully off the left (-w2), then
-				// jumps back to w1 on the next repeat.
-				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(w1, TimeSpan.Zero));
-				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(w1, ScrollDelayBeg));
-				doubleAnimation.KeyFrames.Add(new LinearDoubleKeyFrame(-w2, ScrollDelayBeg + scroll));
-				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(-w2, ScrollDelayBeg + scroll + ScrollDelayEnd));
+				// Starts just past the right edge (canvasWidth) and ends fully off the left
+				// (-textWidth), then jumps back to canvasWidth on the next repeat.
+				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(canvasWidth, TimeSpan.Zero));
+				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(canvasWidth, ScrollDelayBeg));
+				doubleAnimation.KeyFrames.Add(new LinearDoubleKeyFrame(-textWidth, ScrollDelayBeg + scroll));
+				doubleAnimation.KeyFrames.Add(new DiscreteDoubleKeyFrame(-textWidth, ScrollDelayBeg + scroll + ScrollDelayEnd));
 
 				Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath(Canvas.LeftProperty));
 				Storyboard.SetTargetName(doubleAnimation, stb.Name);
