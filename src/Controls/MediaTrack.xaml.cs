@@ -183,8 +183,7 @@ namespace Caldafen.Bigbox.Controls
 			{
 				// The 0–1 clamp applies only through this CLR setter, for the same reason as
 				// Volume.
-				double val = Math.Min(Math.Max(value, 0.0), 1.0);
-				SetValue(OpacityProperty, val);
+				SetValue(OpacityProperty, Math.Min(Math.Max(value, 0.0), 1.0));
 			}
 		}
 

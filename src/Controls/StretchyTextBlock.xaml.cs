@@ -137,7 +137,6 @@ namespace Caldafen.Bigbox.Controls
         private void UpdateControlLayout_ALIGNMENT()
         {
             double actualW = housingCanvas.ActualWidth;
-            double actualH = housingCanvas.ActualHeight;
 
             Size tbWH = tb.MeasureText();
             // Canvas 200 wide and text 150 gives diff 50: Left puts 0/50, Right puts 50/0, Center

@@ -26,8 +26,8 @@ namespace Caldafen.Bigbox.Controls
 
         private static void OnEffectPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
-            VerticalTextBlock edCtrl = (VerticalTextBlock)dobj;
-            edCtrl.itemsControl.Effect = (Effect)eventArgs.NewValue;
+            VerticalTextBlock vTB = (VerticalTextBlock)dobj;
+            vTB.itemsControl.Effect = (Effect)eventArgs.NewValue;
         }
 
         /// <summary>
@@ -48,14 +48,13 @@ namespace Caldafen.Bigbox.Controls
 
         private static void OnHorizontalAlignmentPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
-            VerticalTextBlock edCtrl = (VerticalTextBlock)dobj;
+            VerticalTextBlock vTB = (VerticalTextBlock)dobj;
             // The callback runs only on change. Until this property is set, the items control
             // keeps its default panel. Each change builds a whole new panel template.
             FrameworkElementFactory fwFac = new FrameworkElementFactory(typeof(StackPanel));
             fwFac.SetValue(Panel.IsItemsHostProperty, true);
             fwFac.SetValue(StackPanel.HorizontalAlignmentProperty, (HorizontalAlignment)eventArgs.NewValue);
-            ItemsPanelTemplate newIPT = new ItemsPanelTemplate(fwFac);
-            edCtrl.itemsControl.ItemsPanel = newIPT;
+            vTB.itemsControl.ItemsPanel = new ItemsPanelTemplate(fwFac);
         }
 
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register(

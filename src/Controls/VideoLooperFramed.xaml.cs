@@ -20,7 +20,7 @@ namespace Caldafen.Bigbox.Controls
         /// decimal point on any system locale. A comma decimal would clash with the ',' that
         /// separates the four fields.
         /// </summary>
-        private static readonly IFormatProvider FP_NUM_ANKRIT = CultureInfo.CreateSpecificCulture("en-US");
+        private static readonly IFormatProvider FP_NUM_EN_US = CultureInfo.CreateSpecificCulture("en-US");
 
         #region Aspect Ratio Preserved
 
@@ -435,10 +435,10 @@ namespace Caldafen.Bigbox.Controls
                 string[] posA = pos.Split(new char[] { ',' });
                 if (posA.Length == 4)
                 {
-                    if (double.TryParse(posA[0], System.Globalization.NumberStyles.Number, FP_NUM_ANKRIT, out left) &&
-                        double.TryParse(posA[1], System.Globalization.NumberStyles.Number, FP_NUM_ANKRIT, out top) &&
-                        double.TryParse(posA[2], System.Globalization.NumberStyles.Number, FP_NUM_ANKRIT, out right) &&
-                        double.TryParse(posA[3], System.Globalization.NumberStyles.Number, FP_NUM_ANKRIT, out bottom))
+                    if (double.TryParse(posA[0], System.Globalization.NumberStyles.Number, FP_NUM_EN_US, out left) &&
+                        double.TryParse(posA[1], System.Globalization.NumberStyles.Number, FP_NUM_EN_US, out top) &&
+                        double.TryParse(posA[2], System.Globalization.NumberStyles.Number, FP_NUM_EN_US, out right) &&
+                        double.TryParse(posA[3], System.Globalization.NumberStyles.Number, FP_NUM_EN_US, out bottom))
                     {
                         // Each margin lies in [0,1] and opposite margins sum to at most 1, so the
                         // centre size is never negative. It can be zero, which leaves no visible
