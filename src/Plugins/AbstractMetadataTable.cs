@@ -119,10 +119,10 @@ namespace Caldafen.Bigbox.Plugins
         private static void OnColumnBalancePropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
             AbstractMetadataTable amt = ((AbstractMetadataTable)dobj);
-            double w1 = 95 * ((amt.ColumnBalance + 1) * .5);
-            double w2 = 95 - w1;
-            amt.columnMetaTag.Width = new GridLength(w1, GridUnitType.Star);
-            amt.columnMetaVal.Width = new GridLength(w2, GridUnitType.Star);
+            double wTag = 95 * ((amt.ColumnBalance + 1) * .5);
+            double wVal = 95 - wTag;
+            amt.columnMetaTag.Width = new GridLength(wTag, GridUnitType.Star);
+            amt.columnMetaVal.Width = new GridLength(wVal, GridUnitType.Star);
         }
 
 
@@ -156,9 +156,8 @@ namespace Caldafen.Bigbox.Plugins
         /// </summary>
         private static void OnTagEffectPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
-            Effect effect = (eventArgs.NewValue == null) ? null : (Effect)eventArgs.NewValue;
-            UserControl[] arr = ((AbstractMetadataTable)dobj)._tagControls;
-            foreach (UserControl tagControl in arr)
+            Effect effect = (Effect)eventArgs.NewValue;
+            foreach (UserControl tagControl in ((AbstractMetadataTable)dobj)._tagControls)
             {
                 tagControl.Effect = effect;
             }
@@ -169,9 +168,8 @@ namespace Caldafen.Bigbox.Plugins
             new FrameworkPropertyMetadata((FontFamily)null, FrameworkPropertyMetadataOptions.None, OnTagFontFamilyPropertyChanged));
         private static void OnTagFontFamilyPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
-            FontFamily fontFamily = (eventArgs.NewValue == null) ? null : (FontFamily)eventArgs.NewValue;
-            UserControl[] arr = ((AbstractMetadataTable)dobj)._tagControls;
-            foreach (UserControl tagControl in arr)
+            FontFamily fontFamily = (FontFamily)eventArgs.NewValue;
+            foreach (UserControl tagControl in ((AbstractMetadataTable)dobj)._tagControls)
             {
                 tagControl.FontFamily = fontFamily;
             }
@@ -183,8 +181,7 @@ namespace Caldafen.Bigbox.Plugins
         private static void OnTagFontWeightPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
         {
             FontWeight weight = (FontWeight)eventArgs.NewValue;
-            UserControl[] arr = ((AbstractMetadataTable)dobj)._tagControls;
-            foreach (UserControl tagControl in arr)
+            foreach (UserControl tagControl in ((AbstractMetadataTable)dobj)._tagControls)
             {
                 tagControl.FontWeight = weight;
             }
@@ -280,14 +277,14 @@ namespace Caldafen.Bigbox.Plugins
             // With 4 placed fields, tag rows get 80/4 = 20 stars and spacers get 20/4 - 1 = 4,
             // across rows 0 to 7. With none, the divisions give infinity as doubles, but maxRow
             // is 0, so every row is zeroed.
-            double wTag = 80.0 / (maxRow / 2), wVal = 20.0 / (maxRow / 2) - 1.0;
+            double wField = 80.0 / (maxRow / 2), wSpacer = 20.0 / (maxRow / 2) - 1.0;
 
 
             foreach (RowDefinition rdf in grid.RowDefinitions)
             {
                 if(gridRowIndex < maxRow)
                 {
-                    double w = (gridRowIndex % 2 == 0) ? wTag : wVal;
+                    double w = (gridRowIndex % 2 == 0) ? wField : wSpacer;
                     rdf.Height = new GridLength(w, GridUnitType.Star);
                 }
                 else

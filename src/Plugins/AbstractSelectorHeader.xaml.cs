@@ -395,9 +395,6 @@ namespace Caldafen.Bigbox.Plugins
             }
 
 
-            string textToUse1 = textToUse;
-
-
             // The 2 reserves room for the spaces added around the text. With PaddingLength 20 and
             // "abcdef", needed is 12 and half is 6.
             int textPaddingLengthNeeded = ((int)this.PaddingLength) - textToUse.Length - 2;
@@ -415,12 +412,12 @@ namespace Caldafen.Bigbox.Plugins
             // includes text longer than the row, where half is negative.
             if (textPaddingLengthNeededHalf > 3)
             {
-                textToUse1 = " " + textToUse1 + " ";
-                textToUse1 = textToUse1.PadLeft(textPaddingLengthLeft, this.PaddingChar).PadRight(textPaddingLengthRight, this.PaddingChar);
+                textToUse = " " + textToUse + " ";
+                textToUse = textToUse.PadLeft(textPaddingLengthLeft, this.PaddingChar).PadRight(textPaddingLengthRight, this.PaddingChar);
             }
 
 
-            return textToUse1;
+            return textToUse;
         }
     }
 }

@@ -345,7 +345,7 @@ namespace Caldafen.Bigbox.Plugins
 				IGame[] rawGames = null;
 				bool allowReordering = false;
 
-				if (filterType == (FilterType)10)
+				if (filterType == FilterType.AllGames)
 				{
 					rawGames = LaunchboxData.Instance.FindAllGames(showHidden, showBroken);
 				}
@@ -761,7 +761,7 @@ namespace Caldafen.Bigbox.Plugins
 				DependencyProperty.Register("TextTrimming", typeof(TextTrimming), typeof(LiTemplate_TextIcon),
 					new FrameworkPropertyMetadata(
 						TextTrimming.None,
-						TextTrimmingPropertyChanged));
+						OnTextTrimmingPropertyChanged));
 
 			protected readonly Image _img = new Image();
 			private readonly TextBlock _tb = new TextBlock();
@@ -812,7 +812,7 @@ namespace Caldafen.Bigbox.Plugins
 				((LiTemplate_TextIcon)dobj)._tb.Text = (string)eventArgs.NewValue;
 			}
 
-			private static void TextTrimmingPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
+			private static void OnTextTrimmingPropertyChanged(DependencyObject dobj, DependencyPropertyChangedEventArgs eventArgs)
 			{
 				((LiTemplate_TextIcon)dobj)._tb.TextTrimming = (TextTrimming)eventArgs.NewValue;
 			}
@@ -891,10 +891,9 @@ namespace Caldafen.Bigbox.Plugins
 		{
 			protected override void SetImageForGame(IGame game)
 			{
-				const bool t = true;
 				switch (game.Completed)
 				{
-					case t:
+					case true:
 						SetImageForNamedResource("Buttons\\Button-Completed.png");
 						break;
 					case false:
@@ -912,10 +911,9 @@ namespace Caldafen.Bigbox.Plugins
 		{
 			protected override void SetImageForGame(IGame game)
 			{
-				const bool t = true;
 				switch (game.Favorite)
 				{
-					case t:
+					case true:
 						SetImageForNamedResource("Buttons\\Button-Favorite.png");
 						break;
 					case false:

@@ -541,8 +541,8 @@ namespace Caldafen.Bigbox.Plugins {
 				List<string> mediaList = new List<string>();
 				// Collects each playlist game's video that exists, by the path that was checked.
 				// This list is not trimmed by AllowMultipleVideos.
-				IGame[] routed = playlist.GetAllGames(!this.Shuffle);
-				foreach (IGame game in routed) {
+				IGame[] playlistGames = playlist.GetAllGames(!this.Shuffle);
+				foreach (IGame game in playlistGames) {
 					if (File.Exists(game.GetVideoPath(false))) {
 						mediaList.Add(game.GetVideoPath(false));
 					}

@@ -246,12 +246,12 @@ namespace Caldafen.Bigbox.Plugins
 		}
 
 		/// <summary>
-		/// Lookup order: exact key, then (with contengenciesEnabled) a PNG named after the resolved
+		/// Lookup order: exact key, then (with contingenciesEnabled) a PNG named after the resolved
 		/// platform or category name, then the map's DEFAULT entry, then full-screen video. A null
 		/// result with framePath set means that frame image with default position and curvature.
 		/// </summary>
 		private FrameInfo FindFrameInfo(FrameInfoMap map, string key, string relDir, out string framePath,
-			bool contengenciesEnabled = true)
+			bool contingenciesEnabled = true)
 		{
 			framePath = null;
 			if (map == null)
@@ -260,7 +260,7 @@ namespace Caldafen.Bigbox.Plugins
 			}
 
 			FrameInfo fiRet = map.GetFrameInfo(key);
-			if (fiRet == null && contengenciesEnabled)
+			if (fiRet == null && contingenciesEnabled)
 			{
 				// Playlists have no name resolution, so they go straight to the DEFAULT entry.
 				if (relDir == "Categories" || relDir == "Platforms")
@@ -353,7 +353,7 @@ namespace Caldafen.Bigbox.Plugins
 				return;
 			}
 
-			Uri[] pics = WootGameImagePaths(game);
+			Uri[] pics = FindGameScreenshotPaths(game);
 			if (pics != null && pics.Length > 0)
 			{
 				ilooperOverlay.CreatePlaylist(pics);
@@ -437,7 +437,7 @@ namespace Caldafen.Bigbox.Plugins
 		/// game over, high scores. For the single-slot types the last image seen wins; an empty
 		/// array means none of these types exist.
 		/// </summary>
-		private Uri[] WootGameImagePaths(IGame game)
+		private Uri[] FindGameScreenshotPaths(IGame game)
 		{
 			string imgTitle = null;
 			string imgSelect = null;

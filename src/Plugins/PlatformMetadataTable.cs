@@ -115,7 +115,7 @@ namespace Caldafen.Bigbox.Plugins {
             this.SetFieldValue(FieldNames.PlatformStarRatingsAvg,   glInfo.StarRatingsNum == 0 ? "None Rated" : String.Format("{0:0.0} of {1} Rated", glInfo.StarRatingsAvg, glInfo.StarRatingsNum));
             if (releaseYearSet == false) {
                 // Fallback: the year of the oldest date found in the game list.
-                this.SetFieldValue(FieldNames.PlatformReleaseYear,glInfo.DateLongestAgo != null && glInfo.DateLongestAgo != null ? glInfo.DateLongestAgo.Value.Year.ToString() : null);
+                this.SetFieldValue(FieldNames.PlatformReleaseYear,glInfo.DateLongestAgo != null ? glInfo.DateLongestAgo.Value.Year.ToString() : null);
             }
         }
 

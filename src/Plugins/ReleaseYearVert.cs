@@ -81,7 +81,7 @@ namespace Caldafen.Bigbox.Plugins {
                 release = glInfo?.DateLongestAgo;
             }
 
-            this.Text = release == null || release == null ? this.TextIfNoYear : release.Value.Year.ToString();
+            this.Text = release == null ? this.TextIfNoYear : release.Value.Year.ToString();
         }
 
         /// <summary>
