@@ -210,11 +210,11 @@ namespace Caldafen.Bigbox.Utils.Db
             if (!showEmpty)
             {
                 List<IPlatform> list = new List<IPlatform>(platforms.Length);
-                foreach (IPlatform category in platforms)
+                foreach (IPlatform platform in platforms)
                 {
-                    if (category.GetGameCount(showHidden, showBroken) > 0)
+                    if (platform.GetGameCount(showHidden, showBroken) > 0)
                     {
-                        list.Add(category);
+                        list.Add(platform);
                     }
                 }
                 
@@ -239,11 +239,11 @@ namespace Caldafen.Bigbox.Utils.Db
             if (!showEmpty)
             {
                 List<IPlaylist> list = new List<IPlaylist>(playlists.Length);
-                foreach (IPlaylist category in playlists)
+                foreach (IPlaylist playlist in playlists)
                 {
-                    if (category.GetGameCount(showHidden, showBroken) > 0)
+                    if (playlist.GetGameCount(showHidden, showBroken) > 0)
                     {
-                        list.Add(category);
+                        list.Add(playlist);
                     }
                 }
                 
@@ -437,7 +437,7 @@ namespace Caldafen.Bigbox.Utils.Db
             }
             // Unrated games (0 stars) count in neither the sum nor the count. Ratings 4, 0 and 3
             // give 7 / 2 = 3.5 over 2 ratings. With no rated game the average is 0.
-            double starRatingsAvg = starRatingsNum == 0 ? 0 :(double)totalStars / (double)starRatingsNum;
+            double starRatingsAvg = starRatingsNum == 0 ? 0 :(double)totalStars / starRatingsNum;
 
             // oldest game
             List<IGame> gamesOrderedByAge = games.OrderBy(o => o.ReleaseDate)
@@ -492,11 +492,8 @@ namespace Caldafen.Bigbox.Utils.Db
                 }
             }
 
-            Uri[] newX = filenameList.ToArray();
-
             // create object
-            GameListInfo info = new GameListInfo(games.Length, gamesCompleted, mostRecentlyPlayedGameId, mostPlayedGameId, starRatingsAvg, starRatingsNum, oldest, newX);
-            return info;
+            return new GameListInfo(games.Length, gamesCompleted, mostRecentlyPlayedGameId, mostPlayedGameId, starRatingsAvg, starRatingsNum, oldest, filenameList.ToArray());
         }
 
         private GameListInfo BuildGameListInfo(IPlatformCategory category)
@@ -671,10 +668,10 @@ namespace Caldafen.Bigbox.Utils.Db
                     // a default EmulatorPlatform entry is looked up against this key.
                     foreach (XElement e in root.Elements("Emulator"))
                     {
-                        string title = XmlUtils.YankAsString(e, "ID");
-                        string appPath = XmlUtils.YankAsString(e, "Title");
+                        string id = XmlUtils.YankAsString(e, "ID");
+                        string title = XmlUtils.YankAsString(e, "Title");
 
-                        emulators[title] = appPath;
+                        emulators[id] = title;
                     }
 
                     // fill platform map

@@ -271,7 +271,6 @@ namespace Caldafen.Bigbox.Utils.Db
 
             uint width = req == null ? 0 : req.Width;
             uint height = req == null ? 0 : req.Height;
-            var cacheID = req?.CacheID;
 
             var nameREL = GenerateImagePathREL(game, type);
             var cacheDIR = SurmiseCachePathFromCacheRequest(req);
@@ -314,7 +313,6 @@ namespace Caldafen.Bigbox.Utils.Db
 
             uint width = req == null ? 0 : req.Width;
             uint height = req == null ? 0 : req.Height;
-            var cacheID = req?.CacheID;
 
             var nameREL = GenerateImagePathREL(platform, type);
             var cacheDIR = SurmiseCachePathFromCacheRequest(req);
@@ -383,7 +381,6 @@ namespace Caldafen.Bigbox.Utils.Db
 
             uint width = req == null ? 0 : req.Width;
             uint height = req == null ? 0 : req.Height;
-            var cacheID = req?.CacheID;
 
             var nameREL = GenerateImagePathREL(category, type);
             var cacheDIR = SurmiseCachePathFromCacheRequest(req);
@@ -435,7 +432,6 @@ namespace Caldafen.Bigbox.Utils.Db
 
             uint width = req == null ? 0 : req.Width;
             uint height = req == null ? 0 : req.Height;
-            var cacheID = req?.CacheID;
 
             var nameREL = GenerateImagePathREL(playlist, type);
             var cacheDIR = SurmiseCachePathFromCacheRequest(req);
@@ -511,7 +507,6 @@ namespace Caldafen.Bigbox.Utils.Db
         /// </summary>
         private string ResolveImagePathFULL(string pathREL, LaunchboxImageCacheReq req)
         {
-            var cacheID = req?.CacheID; // default to zero
             var cacheDIR = SurmiseCachePathFromCacheRequest(req);
 
             // If this directory exists, we've previously cached results...

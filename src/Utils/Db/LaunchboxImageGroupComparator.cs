@@ -26,7 +26,7 @@ namespace Caldafen.Bigbox.Utils.Db
         {
             if (groupLB != null)
             {
-                BarkBarkMapOfGroups();
+                EnsureMapOfGroups();
                 if (!MAP_GROUPS_FLIPPED.ContainsKey(groupLB))
                 {
                     return LaunchboxImageGroup.NONE;
@@ -38,13 +38,13 @@ namespace Caldafen.Bigbox.Utils.Db
 
         public static bool IsEqual(LaunchboxImageGroup group, String groupLB)
         {
-            BarkBarkMapOfGroups();
+            EnsureMapOfGroups();
             // ContainsKey keeps groups that have no folder name, such as NONE, unequal to every
             // string, null included.
             return MAP_GROUPS.ContainsKey(group) && MAP_GROUPS[group] == groupLB;
         }
 
-        private static void BarkBarkMapOfGroups()
+        private static void EnsureMapOfGroups()
         {
             // The check is repeated inside the lock so that only the first caller builds the maps.
             // The reverse map is set last, once both are whole, so it is the one checked.

@@ -24,7 +24,7 @@ namespace Caldafen.Bigbox.Utils.Db
         {
             if (typeLB != null)
             {
-                BarkBarkMapOfTypes();
+                EnsureMapOfTypes();
                 if (!MAP_TYPES_FLIPPED.ContainsKey(typeLB))
                 {
                     return LaunchboxImageType.NONE;
@@ -36,13 +36,13 @@ namespace Caldafen.Bigbox.Utils.Db
 
         public static bool IsEqual(LaunchboxImageType type, String typeLB)
         {
-            BarkBarkMapOfTypes();
+            EnsureMapOfTypes();
             // String == is ordinal and case-sensitive, so "box - front" does not match BoxFront.
             // Types with no entry, such as NONE, are never equal to any string.
             return MAP_TYPES.ContainsKey(type) && MAP_TYPES[type] == typeLB;
         }
 
-        private static void BarkBarkMapOfTypes()
+        private static void EnsureMapOfTypes()
         {
             // The outer check skips the lock once the maps exist. The inner check stops a thread
             // that waited on the lock from building them a second time. The reverse map is set

@@ -165,14 +165,14 @@ namespace Caldafen.Bigbox.Utils.Db
             }
 
             
-            _image.Priorities4Background = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "BackgroundImageTypePriorities"));
-            _image.Priorities4Box3D = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "Box3dImageTypePriorities"));
-            _image.Priorities4BoxBack = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "BackImageTypePriorities"));
-            _image.Priorities4BoxFront = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "FrontImageTypePriorities"));
-            _image.Priorities4Cart3D = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "Cart3dImageTypePriorities"));
-            _image.Priorities4CartBack = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "CartBackImageTypePriorities"));
-            _image.Priorities4CartFront = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "CartFrontImageTypePriorities"));
-            _image.Priorities4Screenshot = ConvertImagePriorties2LIT(XmlUtils.YankAsStringArray(root, "ScreenshotsImageTypePriorities"));
+            _image.Priorities4Background = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "BackgroundImageTypePriorities"));
+            _image.Priorities4Box3D = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "Box3dImageTypePriorities"));
+            _image.Priorities4BoxBack = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "BackImageTypePriorities"));
+            _image.Priorities4BoxFront = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "FrontImageTypePriorities"));
+            _image.Priorities4Cart3D = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "Cart3dImageTypePriorities"));
+            _image.Priorities4CartBack = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "CartBackImageTypePriorities"));
+            _image.Priorities4CartFront = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "CartFrontImageTypePriorities"));
+            _image.Priorities4Screenshot = ConvertImagePriorities2LIT(XmlUtils.YankAsStringArray(root, "ScreenshotsImageTypePriorities"));
 
 
             // Always reports success. Missing elements leave defaults or nulls instead of failing
@@ -187,7 +187,7 @@ namespace Caldafen.Bigbox.Utils.Db
 
         #region Utilities
 
-        private static LaunchboxImageType[] ConvertImagePriorties2LIT(String[] imageTypesLB) {
+        private static LaunchboxImageType[] ConvertImagePriorities2LIT(String[] imageTypesLB) {
 
             // Null or empty input gives null, not an empty array. Example: ["Box - Front", "Foo"]
             // gives [BoxFront, NONE].

@@ -71,7 +71,7 @@ namespace Caldafen.Bigbox.Utils.Db
         {
             // Descendants searches the whole subtree, not only direct children. A same-named
             // element nested earlier in document order is the one picked.
-            IEnumerable<XElement> elements = elem.Descendants(elName).Select(el => (XElement)el);
+            IEnumerable<XElement> elements = elem.Descendants(elName);
             if (elements.Count() > 0)
             {
                 XElement elementValue = elements.First();
@@ -87,7 +87,7 @@ namespace Caldafen.Bigbox.Utils.Db
 
         public static String[] YankAsStringArray(XElement elem, string elName, char delimiter = ',')
         {
-            IEnumerable<XElement> elements = elem.Descendants(elName).Select(el => (XElement)el);
+            IEnumerable<XElement> elements = elem.Descendants(elName);
             if (elements.Count() > 0)
             {
                 XElement elementValue = elements.First();
