@@ -136,7 +136,7 @@ internal class AssemblyConfig_Themer
 			{
 				var name = assemblyExe.FullName.Split(',')[0];
 				// The resource name is the simple assembly name plus a fixed suffix.
-				var path = $"{name}{".Resources.Config.Themer.config"}";
+				var path = $"{name}.Resources.Config.Themer.config";
 				using (var s = assemblyExe.GetManifestResourceStream(path))
 				{
 					// If the resource is missing, the file stays absent, there are no settings,
@@ -168,8 +168,8 @@ internal class AssemblyConfig_Themer
 		{
 			// Keys take the form Group.ThemeValue. A key without a dot throws, because IndexOf
 			// returns -1 and Substring(0, -1) is out of range.
-			var dirtyKey = key.Substring(0, key.IndexOf('.'));
-			var cleanKey = key.Substring(key.IndexOf('.') + 1);
+			var group = key.Substring(0, key.IndexOf('.'));
+			var themeValue = key.Substring(key.IndexOf('.') + 1);
 
 			// The value is a comma-separated list, and empty entries are dropped.
 			var dirtyVals = cfg.AppSettings.Settings[key].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -181,64 +181,64 @@ internal class AssemblyConfig_Themer
 
 			// Groups other than these six are ignored. For example, key Game-Genre.Shooter with
 			// value "First_Person, Light_Gun" maps "FIRST PERSON" and "LIGHT GUN" to "Shooter".
-			if (dirtyKey == "Category")
+			if (group == "Category")
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
 					if (!_map_Categories.ContainsKey(cleanVal.ToUpper()))
 					{
 						// The map key is upper-cased to match the Resolve lookups.
-						_map_Categories[cleanVal.ToUpper()] = cleanKey;
+						_map_Categories[cleanVal.ToUpper()] = themeValue;
 					}
 				}
 			}
-			else if (dirtyKey == "Emulator")
+			else if (group == "Emulator")
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
 					if (!_map_Emulator.ContainsKey(cleanVal.ToUpper()))
 					{
-						_map_Emulator[cleanVal.ToUpper()] = cleanKey;
+						_map_Emulator[cleanVal.ToUpper()] = themeValue;
 					}
 				}
 			}
-			else if (dirtyKey == "Game-EsrbRating")
+			else if (group == "Game-EsrbRating")
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
 					if (!_map_GameEsrbRatings.ContainsKey(cleanVal.ToUpper()))
 					{
-						_map_GameEsrbRatings[cleanVal.ToUpper()] = cleanKey;
+						_map_GameEsrbRatings[cleanVal.ToUpper()] = themeValue;
 					}
 				}
 			}
-			else if (dirtyKey == "Game-Genre")
+			else if (group == "Game-Genre")
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
 					if (!_map_GameGenres.ContainsKey(cleanVal.ToUpper()))
 					{
-						_map_GameGenres[cleanVal.ToUpper()] = cleanKey;
+						_map_GameGenres[cleanVal.ToUpper()] = themeValue;
 					}
 				}
 			}
-			else if (dirtyKey == "Game-PlayMode")
+			else if (group == "Game-PlayMode")
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
 					if (!_map_GamePlayModes.ContainsKey(cleanVal.ToUpper()))
 					{
-						_map_GamePlayModes[cleanVal.ToUpper()] = cleanKey;
+						_map_GamePlayModes[cleanVal.ToUpper()] = themeValue;
 					}
 				}
 			}
-			else if (dirtyKey == "Platform")
+			else if (group == "Platform")
 			{
 				foreach (var cleanVal in dirtyVals)
 				{
 					if (!_map_Platforms.ContainsKey(cleanVal.ToUpper()))
 					{
-						_map_Platforms[cleanVal.ToUpper()] = cleanKey;
+						_map_Platforms[cleanVal.ToUpper()] = themeValue;
 					}
 				}
 			}

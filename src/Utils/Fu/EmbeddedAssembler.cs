@@ -25,7 +25,7 @@ namespace Caldafen.Bigbox.Utils.Fu
         /// Assemblies already loaded, by the resource they came from, so a name resolved again gets
         /// the same assembly.
         /// </summary>
-        private readonly Dictionary<String, Assembly> dic = new Dictionary<String, Assembly>();
+        private readonly Dictionary<String, Assembly> loadedAssemblies = new Dictionary<String, Assembly>();
 
         private EmbeddedAssembler()
         {
@@ -78,13 +78,13 @@ namespace Caldafen.Bigbox.Utils.Fu
                 // "C:\x\Theme.dllVlcLibs.zip", and the extract folder is "C:\x\Theme.dll-VlcLibs".
                 String fullname = String.Format(
                     "{0}{1}{2}", loc, key, Path.GetExtension(resPath));
-                String zippedName = String.Format("{0}-{1}", loc, key);
+                String extractDir = String.Format("{0}-{1}", loc, key);
                 // For archives the extracted folder marks an earlier dump, because the zip itself
                 // is deleted after extraction.
                 if (fullname.EndsWith(".zip")
-                    && Directory.Exists(zippedName) && !overwrite)
+                    && Directory.Exists(extractDir) && !overwrite)
                 {
-                    return zippedName;
+                    return extractDir;
                 }
                 else if (File.Exists(fullname) && !overwrite)
                 {
@@ -107,13 +107,13 @@ namespace Caldafen.Bigbox.Utils.Fu
                         if (fullname.EndsWith(".zip"))
                         {
                             // An earlier extraction is replaced, since extracting over it throws.
-                            if (Directory.Exists(zippedName))
+                            if (Directory.Exists(extractDir))
                             {
-                                Directory.Delete(zippedName, true);
+                                Directory.Delete(extractDir, true);
                             }
-                            ZipFile.ExtractToDirectory(fullname, zippedName);
+                            ZipFile.ExtractToDirectory(fullname, extractDir);
                             File.Delete(fullname);
-                            return zippedName;
+                            return extractDir;
                         }
                         return fullname;
                     }
@@ -207,9 +207,9 @@ namespace Caldafen.Bigbox.Utils.Fu
             // Uses the singleton lock, so loads and dictionary updates happen one at a time.
             lock (SINGLETON_LOCK)
             {
-                if (dic.ContainsKey(embeddedResource))
+                if (loadedAssemblies.ContainsKey(embeddedResource))
                 {
-                    return dic[embeddedResource];
+                    return loadedAssemblies[embeddedResource];
                 }
 
                 Byte[] assemblyData = null;
@@ -228,7 +228,7 @@ namespace Caldafen.Bigbox.Utils.Fu
                     try
                     {
                         Assembly res = Assembly.Load(assemblyData);
-                        dic.Add(embeddedResource, res);
+                        loadedAssemblies.Add(embeddedResource, res);
                         return res;
                     }
                     catch { }
@@ -275,7 +275,7 @@ namespace Caldafen.Bigbox.Utils.Fu
 
                 // LoadFile loads from this exact path and skips probing.
                 Assembly asm2 = Assembly.LoadFile(tempFile);
-                dic.Add(embeddedResource, asm2);
+                loadedAssemblies.Add(embeddedResource, asm2);
                 return asm2;
             }
         }    // Load

@@ -128,15 +128,15 @@ namespace Caldafen.Bigbox.Utils.Fu
             }
             var invalidChars =
                 new HashSet<Char>(Path.GetInvalidFileNameChars());
-            var bizzle = fileName.ToCharArray();
-            for (int i = 0, l = bizzle.Length; i < l; ++i)
+            var chars = fileName.ToCharArray();
+            for (int i = 0, l = chars.Length; i < l; ++i)
             {
-                if (invalidChars.Contains(bizzle[i]))
+                if (invalidChars.Contains(chars[i]))
                 {
-                    bizzle[i] = replacementChar;
+                    chars[i] = replacementChar;
                 }
             }
-            return new String(bizzle);
+            return new String(chars);
         }    // SanitizeFilename
 
         /// <summary>

@@ -165,7 +165,7 @@ internal class MediaPlayer_VLC : VlcPlayer, IMediaPlayer
 
 	public double Volume
 	{
-		get { return (double)base.Volume / 100d; }
+		get { return base.Volume / 100d; }
 		// The value is exposed as 0..1 over VLC's 0..100. The setter truncates, so 0.555 becomes
 		// 55.
 		set { base.Volume = (int)(value * 100d); }
